@@ -57,8 +57,8 @@ namespace RENDARIO.Applications.AIA.AutoFocus
 
             int currentCount = iStop - iStart + 1; 
 
-            // This compares the point count only against order, not against order + 1.
-            if (currentCount < order)
+            // A polynomial of this order needs order + 1 points.
+            if (currentCount < order + 1)
             {
                 throw new ArgumentOutOfRangeException(string.Format("Cannot apply a {0} order fit to {1} points", order.ToString(), currentCount));
             }
@@ -84,8 +84,9 @@ namespace RENDARIO.Applications.AIA.AutoFocus
             double stopWD = OriginalCurve[iStop].WorkingDistance;
 
             // For example, indices 3 to 7 with an upscaler of 4 give 17 samples spaced (stopWD -
-            // startWD) / 17 apart. The last sample lands at startWD + 16 * step.
-            double step = (stopWD - startWD) / newSteps;
+            // startWD) / 16 apart, so the last sample lands at stopWD. A one-point window gives
+            // one sample at its WD.
+            double step = newSteps > 1 ? (stopWD - startWD) / (newSteps - 1) : 0;
             
             for (int i = 0; i < newSteps; i++)
             {

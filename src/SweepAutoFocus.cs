@@ -14,7 +14,6 @@ using Rendario.Applications.SAL;
 using Rendario.Applications.SAL.Beams;
 using Rendario.Imaging;
 using Rendario.Applications.SAL.Imaging;
-using RENDARIO.Applications.AIA.AutoFocus.MathUtils.Sweep;
 
 namespace RENDARIO.Applications.AIA.AutoFocus
 {
@@ -852,7 +851,7 @@ namespace RENDARIO.Applications.AIA.AutoFocus
             // The defaults are a fast reduced-area scan: 1 µs dwell, one frame, and the central
             // half of the field.
             scanSettings.DwellTime = 0.000001;
-            scanSettings.ScanMode = ScanMode.Reduced;
+            scanSettings.ScanMode = ScanMode.ReducedArea;
             scanSettings.ScanResolution = new ScanResolution(512, 442);
             scanSettings.ColorDepth = 8;
             scanSettings.ReducedArea = new Rect(0.25, 0.25, 0.5, 0.5);

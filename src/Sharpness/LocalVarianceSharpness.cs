@@ -14,11 +14,10 @@ namespace RENDARIO.Applications.AIA.AutoFocus.Sharpness
 
         public override double Calculate(Rendario.Imaging.RawImage image)
         {
-            // The return value of ApplyFilter is discarded. The sharpness is taken from what is
-            // passed in as image after the call.
-            PreProcessors.ApplyFilter(image);
+            // The sharpness is taken from the image that ApplyFilter returns, as IImageFilter asks.
+            Rendario.Imaging.RawImage filteredImage = PreProcessors.ApplyFilter(image);
 
-            double res = CalcSharp(image);
+            double res = CalcSharp(filteredImage);
 
             return res;
         }

@@ -14,8 +14,7 @@ namespace AutoFocusExample
         public static int Main(string[] args)
         {
             double inFocusWD;
-            if (args.Length < 1 || args.Length > 2
-                || !double.TryParse(args[0], NumberStyles.Float, CultureInfo.InvariantCulture, out inFocusWD))
+            if (args.Length < 1 || !double.TryParse(args[0], NumberStyles.Float, CultureInfo.InvariantCulture, out inFocusWD))
             {
                 Console.Error.WriteLine("Usage: AutoFocusExample <in-focus WD in metres> [settings.xml]");
                 return 1;
@@ -25,7 +24,7 @@ namespace AutoFocusExample
             Microscope.InFocusWorkingDistance = inFocusWD;
 
             SweepAutoFocus autoFocus = new SweepAutoFocus(SharpnessFactory.Create("Variance"));
-            if (args.Length == 2)
+            if (args.Length > 1)
             {
                 XmlDocument settingsXml = new XmlDocument();
                 settingsXml.Load(args[1]);

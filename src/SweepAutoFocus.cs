@@ -245,12 +245,12 @@ namespace RENDARIO.Applications.AIA.AutoFocus
         /// </summary>
         void CleanupAutoFocus()
         {
+            _imageDataSource.StopAcquiring();
+
             // This must come before the HFW restore below, so the preserved HFW wins over whatever
             // the state preserver restored.
             if (RestoreMicroscopeState) //recover the microscope state
                 _statePreserver.Restore();
-
-            _imageDataSource.StopAcquiring();
 
             //restore FOV if necessary
             if (EnsureFieldOfView || Settings.Magnification.Enabled)

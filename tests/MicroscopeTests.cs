@@ -34,9 +34,12 @@ namespace RENDARIO.Applications.AIA.AutoFocus.Tests
         public void AutoFocusLeavesTheBeamAtTheSharpestWorkingDistance()
         {
             SweepAutoFocus autoFocus = Specimen.AutoFocus();
+            IImageDataSource source = Microscope.GetMicroscopeInterface().Imaging.ImageDataSourceManager.GetDefaultImageDataSource(BeamType.ElectronBeam);
+            source.StartAcquiring();
 
             Assert.True(autoFocus.AutoFocus());
 
+            Assert.Equal(ImageDataSourceState.Scanning, source.GetState());
             Assert.InRange(autoFocus.Result.WorkingDistance, Specimen.InFocusWD - Specimen.SweepStep, Specimen.InFocusWD + Specimen.SweepStep);
             Assert.Equal(autoFocus.Result.WorkingDistance, Specimen.Beam.WorkingDistance.TargetValue);
             Assert.False(autoFocus.UsedCurveFitting);

@@ -334,13 +334,14 @@ namespace RENDARIO.Applications.AIA.AutoFocus
             {
                 // This overwrites any existing file and writes one point per line in the
                 // "wd,sharpness" form of SharpnessPoint.ToString.
-                StreamWriter tw = new StreamWriter(fileName, false);
-                foreach (SharpnessPoint sp in _points)
+                using (StreamWriter tw = new StreamWriter(fileName, false))
                 {
-                    string spString = sp.ToString();
-                    tw.WriteLine(spString);
+                    foreach (SharpnessPoint sp in _points)
+                    {
+                        string spString = sp.ToString();
+                        tw.WriteLine(spString);
+                    }
                 }
-                tw.Close();
             }
             catch (Exception exp)
             {
@@ -358,17 +359,18 @@ namespace RENDARIO.Applications.AIA.AutoFocus
             try
             {
                 SharpnessCurve sharpnessCurve = new SharpnessCurve();
-                StreamReader tr = new StreamReader(fileName);
-                string pointString = tr.ReadLine();
-                // A single unparsable line aborts the whole load, and the error is wrapped as an
-                // IOException.
-                while (pointString != null)
+                using (StreamReader tr = new StreamReader(fileName))
                 {
-                    SharpnessPoint sp = SharpnessPoint.Parse(pointString);
-                    sharpnessCurve.Add(sp);
-                    pointString = tr.ReadLine();
+                    string pointString = tr.ReadLine();
+                    // A single unparsable line aborts the whole load, and the error is wrapped as an
+                    // IOException.
+                    while (pointString != null)
+                    {
+                        SharpnessPoint sp = SharpnessPoint.Parse(pointString);
+                        sharpnessCurve.Add(sp);
+                        pointString = tr.ReadLine();
+                    }
                 }
-                tr.Close();
 
                 // The name is not stored in the file; it comes from the file name without its
                 // extension.

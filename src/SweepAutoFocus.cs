@@ -151,6 +151,7 @@ namespace RENDARIO.Applications.AIA.AutoFocus
             bool success = false;
             _shouldStop = false;
             _usedCurveFitting = false;
+            _fittedCurve = null;
             
             if (Settings.SharpnessCriterion != null)
                 SetSharpness(Settings.SharpnessCriterion);
@@ -192,15 +193,12 @@ namespace RENDARIO.Applications.AIA.AutoFocus
                 images = null;
 
                 // The report is written whether or not the focus succeeded. Cleanup runs after it,
-                // and is skipped if anything above throws.
+                // also if anything above throws.
                 WriteMonitorResults(success, optWD);
-
-                CleanupAutoFocus();
             }
             finally
             {
-                // Only the running flag is reset on an exception. Microscope state, HFW and
-                // acquisition are not restored then.
+                CleanupAutoFocus();
                 _isRunning = false;
             }
             return success;

@@ -63,6 +63,13 @@ namespace RENDARIO.Applications.AIA.AutoFocus.Tests
 
             Assert.Equal(Enumerable.Repeat(5E-6, 16), fieldWidths);
             Assert.Equal(fieldWidth, Specimen.Beam.HorizontalFieldWidth.TargetValue);
+
+            // A report into a missing folder throws after the sweep; the field width still goes back.
+            autoFocus.Settings.Monitoring.Enabled = true;
+            autoFocus.Settings.Monitoring.OutputDirectory = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Assert.Throws<DirectoryNotFoundException>(() => autoFocus.AutoFocus());
+            Assert.Equal(fieldWidth, Specimen.Beam.HorizontalFieldWidth.TargetValue);
+            Assert.False(autoFocus.IsRunning);
         }
 
         [Fact]

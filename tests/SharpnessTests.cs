@@ -37,6 +37,8 @@ namespace RENDARIO.Applications.AIA.AutoFocus.Tests
             Assert.Equal(Pixels(expected), Pixels(filtered));
             Assert.NotEqual(original, Pixels(filtered));
             Assert.Equal(original, Pixels(image));
+            // The median and the blur take the image that the filter's preprocessors return.
+            Assert.Equal(Pixels(new NoiseFilter().ApplyFilter(filtered)), Pixels(new PreProcessedNoiseFilter().ApplyFilter(image)));
         }
 
         [Fact]
@@ -67,6 +69,17 @@ namespace RENDARIO.Applications.AIA.AutoFocus.Tests
             Assert.IsType<PyramidSharpness>(autoFocus.Sharpness);
             autoFocus.SetSharpness(new SharpnessParameter("VarianceScaledByAvg2", typeof(Variance).Namespace, ""));
             Assert.IsType<VarianceScaledByAvg2>(autoFocus.Sharpness);
+        }
+
+        /// <summary>
+        /// A noise filter with a noise filter as its preprocessor.
+        /// </summary>
+        class PreProcessedNoiseFilter : NoiseFilter
+        {
+            public PreProcessedNoiseFilter()
+            {
+                AddPreProcessor(new NoiseFilter());
+            }
         }
 
         static byte[] Pixels(RawImage image)

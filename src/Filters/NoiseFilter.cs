@@ -24,10 +24,10 @@ namespace RENDARIO.Applications.AIA.AutoFocus.Filters
             // with parameter 3.
             RawImage img = PreProcess(image);
             //nois reduction
-            img = Ripl.Filters.Median(image, new System.Drawing.Size(3, 3));
+            img = Ripl.Filters.Median(img, new System.Drawing.Size(3, 3));
 
             //Blur
-            Ripl.Filters.Gauss(img, 3);
+            img = Ripl.Filters.Gauss(img, 3);
 
             // Return image.
             return img;

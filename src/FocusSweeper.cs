@@ -129,7 +129,7 @@ namespace RENDARIO.Applications.AIA.AutoFocus
             // For example, start 0.004, stop 0.006 and 10 steps give a step of 0.0002 and 11
             // images, both ends included. A stop below start sweeps downward. Zero steps grabs one
             // image at startWD.
-            double stepSize = range / (double)numberOfSteps;
+            double stepSize = range / numberOfSteps;
 
             SharpnessCurve sharpnessCurve = new SharpnessCurve();
 
@@ -151,7 +151,7 @@ namespace RENDARIO.Applications.AIA.AutoFocus
                 // We do it here to save some time between images.
                 if (stepIndex < numberOfSteps )
                 {
-                    double nextWorkingDistance = startWD + stepSize * (double)(stepIndex + 1);
+                    double nextWorkingDistance = startWD + stepSize * (stepIndex + 1);
                     // The next move starts before sharpness is calculated, so settling overlaps
                     // the calculation. The real wait is the SmallWdStepDelay at the top of the
                     // next step.

@@ -48,8 +48,7 @@ namespace RENDARIO.Applications.AIA.AutoFocus
         {
             get
             { 
-                SharpnessPoint point = _points[idx];
-                return point; 
+                return _points[idx]; 
             }
         }
 
@@ -170,8 +169,7 @@ namespace RENDARIO.Applications.AIA.AutoFocus
         /// <returns>Array of sharpness points.</returns>
         public SharpnessPoint[] ToArray()
         {
-            SharpnessPoint[] points = _points.ToArray();
-            return points;
+            return _points.ToArray();
         }
 
         /// <summary>

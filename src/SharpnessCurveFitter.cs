@@ -79,8 +79,7 @@ namespace RENDARIO.Applications.AIA.AutoFocus
             int newSteps = ((iStop - iStart) * ResolutionUpscaler) + 1; 
 
             // Generate the curve
-            SharpnessPoint sp1 = OriginalCurve[iStart];
-            double startWD = sp1.WorkingDistance;
+            double startWD = OriginalCurve[iStart].WorkingDistance;
             double stopWD = OriginalCurve[iStop].WorkingDistance;
 
             // For example, indices 3 to 7 with an upscaler of 4 give 17 samples spaced (stopWD -
@@ -90,7 +89,7 @@ namespace RENDARIO.Applications.AIA.AutoFocus
             
             for (int i = 0; i < newSteps; i++)
             {
-                double calcWD = startWD + (1.0 * i) * step;
+                double calcWD = startWD + i * step;
                 double calcSharpness = curveFitter.Fit(calcWD);
                 fitCurve.Add(calcWD, calcSharpness);
             }

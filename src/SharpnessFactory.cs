@@ -149,7 +149,7 @@ namespace RENDARIO.Applications.AIA.AutoFocus
                     // The file looked for is "<base directory>\<assemblyName>.dll". Any load
                     // failure surfaces as NotSupportedException.
                     string fileName = AppDomain.CurrentDomain.BaseDirectory + "\\" + assemblyName + ".dll";
-                    assembly = Assembly.LoadFile((fileName));
+                    assembly = Assembly.LoadFile(fileName);
                 }
                 catch (Exception exp)
                 {

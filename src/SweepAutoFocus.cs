@@ -283,7 +283,7 @@ namespace RENDARIO.Applications.AIA.AutoFocus
                     optWD = _fittedCurve.Maximum;
                     _usedCurveFitting = true;
                 }
-                catch (Exception exc)
+                catch (Exception)
                 {
                     _fittedCurve = null;
                     _usedCurveFitting = false;
@@ -455,7 +455,7 @@ namespace RENDARIO.Applications.AIA.AutoFocus
                 }
                 success = true;
             }
-            catch (Exception exc)
+            catch (Exception)
             {
                 // Failures are swallowed, so a failed image save never interrupts the sweep. The
                 // bool result is ignored by the caller.
@@ -796,7 +796,7 @@ namespace RENDARIO.Applications.AIA.AutoFocus
             {
                 if (_scanSettings == null)
                 {
-                    _scanSettings = MakeDefaultScanSettings(); ;
+                    _scanSettings = MakeDefaultScanSettings();
                 }
                 return _scanSettings;
             }

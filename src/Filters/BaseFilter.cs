@@ -68,9 +68,8 @@ namespace RENDARIO.Applications.AIA.AutoFocus.Filters
             RawImage img = image;
             // Filters run in the order they were added, each one receiving the previous output.
             // With none added, the input image is returned unchanged.
-            foreach (object obj in _filterPipeline)
+            foreach (IImageFilter filter in _filterPipeline)
             {
-                IImageFilter filter = (IImageFilter)obj;
                 img = filter.ApplyFilter(img);
             }
             return img;

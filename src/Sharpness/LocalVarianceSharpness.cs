@@ -17,9 +17,7 @@ namespace RENDARIO.Applications.AIA.AutoFocus.Sharpness
             // The sharpness is taken from the image that ApplyFilter returns, as IImageFilter asks.
             Rendario.Imaging.RawImage filteredImage = PreProcessors.ApplyFilter(image);
 
-            double res = CalcSharp(filteredImage);
-
-            return res;
+            return CalcSharp(filteredImage);
         }
 
 
@@ -40,8 +38,8 @@ namespace RENDARIO.Applications.AIA.AutoFocus.Sharpness
             // zero-sized tiles and NaN.
             int tileWidth = sourceImage.Descriptor.Width / numTiles_x_y;
             int tileHeight = sourceImage.Descriptor.Height / numTiles_x_y;
-            double numPixelsPerTile = (double)(tileWidth * tileHeight);
-            double numTotalTiles = (double)(numTiles_x_y * numTiles_x_y);
+            double numPixelsPerTile = tileWidth * tileHeight;
+            double numTotalTiles = numTiles_x_y * numTiles_x_y;
 
             var imgReadAccessor = sharpimaget.GetReadAccess<float>();
 

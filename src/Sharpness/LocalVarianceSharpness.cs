@@ -29,7 +29,7 @@ namespace RENDARIO.Applications.AIA.AutoFocus.Sharpness
         {
             // The pixel loop reads the image as float, so it is recoded to 32-bit single first;
             // the tile sizes below still come from the source image's descriptor.
-            Rendario.Imaging.RawImage sharpimaget = ToFloatImage(sourceImage);
+            Rendario.Imaging.RawImage floatImage = ToFloatImage(sourceImage);
 
             int numTiles_x_y = 10;
 
@@ -41,7 +41,7 @@ namespace RENDARIO.Applications.AIA.AutoFocus.Sharpness
             double numPixelsPerTile = tileWidth * tileHeight;
             double numTotalTiles = numTiles_x_y * numTiles_x_y;
 
-            var imgReadAccessor = sharpimaget.GetReadAccess<float>();
+            var imgReadAccessor = floatImage.GetReadAccess<float>();
 
             double sharpness = 0;
 
